@@ -75,7 +75,10 @@ namespace KactusAppServer
         {
             g_valueA = valueA;
             g_valueB = valueB;            
+            IAppServerWcf previous = com;
             com = new KactusDiscovery.ServiceWrapper<IAppServerWcf>(valueA, valueB).Channel;
+            if (previous != null)
+                ((System.ServiceModel.IClientChannel)previous).Abort();
         }
 
         /// <summary>

@@ -16,7 +16,7 @@ namespace KactusAppServer
 
     public interface IAppServerClient
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);        
         DateTime BuscarFechaServidor();               
@@ -48,7 +48,7 @@ namespace KactusAppServer
         /// </summary>
         object g_data_in, g_data_out;
 
-        string g_Txterror, g_valueA, g_valueB;        
+        string g_Txterror, g_host, g_port;        
         
         /// <summary>
         /// This is the Spanish user message sent to COM clients when a session is lost, and callers
@@ -64,19 +64,19 @@ namespace KactusAppServer
         {
             // A new channel is built before logging in again because the session contract requires
             // a session, and a faulted channel cannot be reused.
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // ProgramLogin reports a dropped connection by returning 0 with the error text, not by
             // throwing, so a failed reconnect login is seen here only when the server itself
             // returns 1.
             if (ProgramLogin(g_data_in,out g_data_out,out g_Txterror) == 1)
                 throw new COMException(g_Txterror);
         }
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;            
+            g_host = host;
+            g_port = port;            
             IAppServerWcf previous = com;
-            com = new KactusDiscovery.ServiceWrapper<IAppServerWcf>(valueA, valueB).Channel;
+            com = new KactusDiscovery.ServiceWrapper<IAppServerWcf>(host, port).Channel;
             if (previous != null)
                 ((System.ServiceModel.IClientChannel)previous).Abort();
         }

@@ -238,12 +238,9 @@ namespace KactusAppServer
 
         public object AS_GetProviderNames()
         {
-           object _data;
-            
             try
             {
-                _data = com.AS_GetProviderNames();
-                return _data;
+                return com.AS_GetProviderNames();
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -267,11 +264,9 @@ namespace KactusAppServer
 
         public object AS_GetParams(string ProviderName, ref object OwnerData)
         {
-           object arreglo;            
             try
             {
-                arreglo = com.AS_GetParams(ProviderName,ref OwnerData);
-                return arreglo;
+                return com.AS_GetParams(ProviderName,ref OwnerData);
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -296,8 +291,7 @@ namespace KactusAppServer
         {
             try
             {
-                object resultado = com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
-                return resultado;
+                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (System.ServiceModel.FaultException e)
             {
@@ -501,8 +495,7 @@ namespace KactusAppServer
             try
             {
                 object[] _data = (object[])pDataIN;
-                int retorno = com.GenerarRMT(_data);
-                return retorno;
+                return com.GenerarRMT(_data);
             }
             catch (System.ServiceModel.FaultException e)
             {

@@ -1,7 +1,5 @@
-using Microsoft.Win32;
 using System;
 using System.Runtime.InteropServices;
-using System.Security.Principal;
 using KactusAppServer.ServiceReference;
 
 namespace KactusAppServer

@@ -149,9 +149,7 @@ namespace KactusAppServer
             }
             object[] parametros;
 
-            // The DBNull test is always true once Params is an object[]; only the array check
-            // picks the branch.
-            if (Params is object[] && !(Params is System.DBNull))
+            if (Params is object[])
             {
                 parametros = (object[])Params;
             }
